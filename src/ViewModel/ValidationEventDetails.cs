@@ -1,0 +1,10 @@
+namespace EvmeFen.License.UI.ViewModel
+{
+    class ValidationEventDetails
+    {
+        public ValidationEventDetails()
+        {
+
+        }
+    }
+}
