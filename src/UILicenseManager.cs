@@ -70,10 +70,10 @@ namespace EvmeFen.License.UI
            
         }
 
-        void _LicenseViewModel_LicenseWindowEvent(bool obj)
+        void _LicenseViewModel_LicenseWindowEvent(bool continueRunning)
         {
 
-            if (obj)
+            if (continueRunning)
             {
                 this._LicenseView.Close();
             }
@@ -95,8 +95,8 @@ namespace EvmeFen.License.UI
                 // Verify the license
                 try
                 {
-                    ValidateLicenseFile licenserVerification = new ValidateLicenseFile(licenseFileText);
-                    licenseDetails = licenserVerification.Verify();
+                    ValidateLicenseFile licenseVerification = new ValidateLicenseFile(licenseFileText);
+                    licenseDetails = licenseVerification.Verify();
                 }
                 catch
                 {
