@@ -95,8 +95,8 @@ namespace EvmeFen.License.UI
                 // Verify the license
                 try
                 {
-                    ValidateLicenseFile licenseVerification = new ValidateLicenseFile(licenseFileText);
-                    licenseDetails = licenseVerification.Verify();
+                    ValidateLicenseFile licenserVerification = new ValidateLicenseFile(licenseFileText);
+                    licenseDetails = licenserVerification.Verify();
                 }
                 catch
                 {

@@ -457,8 +457,8 @@ namespace EvmeFen.License.UI.ViewModel
             LicenseFileDetails licenseDetails = new LicenseFileDetails();
 
             // Verify the license
-            ValidateLicenseFile licenseVerification = new ValidateLicenseFile(licenseFileText);
-            licenseDetails = licenseVerification.Verify();
+            ValidateLicenseFile licenserVerification = new ValidateLicenseFile(licenseFileText);
+            licenseDetails = licenserVerification.Verify();
 
 
             // Check if the verification succeeded
